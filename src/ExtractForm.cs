@@ -58,7 +58,7 @@ namespace FreeRarExtractor
 				// The library path must be set before any SevenZipExtractor is built. If this
 				// fails, the form still opens and extraction falls into the catch in
 				// extractButton_Click.
-				if (Environment.Is64BitOperatingSystem)
+				if (Environment.Is64BitProcess)
 				{
 					path = Path.GetDirectoryName(Application.ExecutablePath) + "\\7z64.dll";
 				}
@@ -87,8 +87,8 @@ namespace FreeRarExtractor
 			// which is trimmed to "D:\dl\movie\" below.
 			this.folderTextBox.Text = Path.GetDirectoryName(this.fileTextBox.Text) + "\\" + Path.GetFileNameWithoutExtension(this.fileTextBox.Text).Replace("\\", "").Replace("/", "").Replace(":", "").Replace("?", "").Replace("*", "").Replace("<", "").Replace(">", "").Replace("|", "") + "\\";
 			// A root directory already ends in a backslash, so "C:\" plus "\" would otherwise
-			// double it.
-			this.folderTextBox.Text = this.folderTextBox.Text.Replace("\\\\", "\\");
+			// double it. The first character is kept apart so that a share's leading "\\" stays.
+			this.folderTextBox.Text = this.folderTextBox.Text.Substring(0, 1) + this.folderTextBox.Text.Substring(1).Replace("\\\\", "\\");
 			// For "x.rar.001" only ".001" is stripped, so ".rar" remains in the name. The doubled
 			// backslash this leaves is collapsed in extractButton_Click.
 			if (this.folderTextBox.Text.EndsWith(".rar\\"))
@@ -202,7 +202,7 @@ namespace FreeRarExtractor
 			{
 				this.folderTextBox.Text += "\\";
 			}
-			this.folderTextBox.Text = this.folderTextBox.Text.Replace("\\\\", "\\");
+			this.folderTextBox.Text = this.folderTextBox.Text.Substring(0, 1) + this.folderTextBox.Text.Substring(1).Replace("\\\\", "\\");
 			this.progressBar.Value = 0;
 			this.enableControls(false);
 			// Cleared before each run so that an earlier cancel does not hide this run's result.

@@ -111,6 +111,9 @@ namespace FreeRarExtractor.Tests
 			Assert.Equal(100, this.Get<ProgressBar>("progressBar").Value);
 			Assert.StartsWith("Finished", this.messages.Last());
 			Assert.True(this.Get<Button>("extractButton").Enabled);
+			this.Get<TextBox>("folderTextBox").Text = "\\\\server\\share\\out";
+			this.Click("extractButton", this.Press("No"));
+			Assert.Equal("\\\\server\\share\\out\\", this.Get<TextBox>("folderTextBox").Text);
 		}
 
 		[Fact]
