@@ -131,7 +131,7 @@ namespace FreeRarExtractor
 		{
 			try
 			{
-				this.progressBar.Increment((int)e.PercentDelta);
+				this.progressBar.Increment(e.PercentDelta);
 				this.progressBar.Refresh();
 			}
 			catch
