@@ -105,7 +105,7 @@ namespace FreeRarExtractor
 			}
 		}
 
-		private void selectButton_Click(object sender, EventArgs e)
+		private void browseButton_Click(object sender, EventArgs e)
 		{
 			this.folderBrowserDialog.SelectedPath = this.folderTextBox.Text;
 			if (this.folderBrowserDialog.ShowDialog() != DialogResult.OK)
@@ -360,7 +360,7 @@ namespace FreeRarExtractor
 			this.browseButton.TabIndex = 2;
 			this.browseButton.Text = "Browse";
 			this.browseButton.UseVisualStyleBackColor = true;
-			this.browseButton.Click += new System.EventHandler(this.selectButton_Click);
+			this.browseButton.Click += new System.EventHandler(this.browseButton_Click);
 			this.folderTextBox.Location = new System.Drawing.Point(16, 22);
 			this.folderTextBox.Name = "folderTextBox";
 			this.folderTextBox.Size = new System.Drawing.Size(260, 21);
