@@ -45,7 +45,7 @@ namespace FreeRarExtractor
 
 		private TextBox passwordTextBox;
 
-		private CheckBox checkBox;
+		private CheckBox passwordCheckBox;
 
 		private LinkLabel linkLabel;
 
@@ -211,7 +211,7 @@ namespace FreeRarExtractor
 			{
 				SevenZipExtractor sevenZipExtractor;
 				// An empty password counts as none.
-				if (this.checkBox.Checked && this.passwordTextBox.Text != "")
+				if (this.passwordCheckBox.Checked && this.passwordTextBox.Text != "")
 				{
 					sevenZipExtractor = new SevenZipExtractor(this.fileTextBox.Text, this.passwordTextBox.Text);
 				}
@@ -269,9 +269,9 @@ namespace FreeRarExtractor
 			}
 		}
 
-		private void checkBox_CheckedChanged(object sender, EventArgs e)
+		private void passwordCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			if (this.checkBox.Checked && this.checkBox.Enabled)
+			if (this.passwordCheckBox.Checked && this.passwordCheckBox.Enabled)
 			{
 				this.passwordTextBox.Enabled = true;
 				this.passwordTextBox.BackColor = SystemColors.Window;
@@ -281,7 +281,7 @@ namespace FreeRarExtractor
 			this.passwordTextBox.BackColor = SystemColors.Control;
 			// The password is cleared only when the box is unticked while usable, not when the
 			// group is disabled during extraction.
-			if (this.checkBox.Enabled)
+			if (this.passwordCheckBox.Enabled)
 			{
 				this.passwordTextBox.Text = "";
 			}
@@ -320,7 +320,7 @@ namespace FreeRarExtractor
 			this.openFolderCheckBox = new CheckBox();
 			this.overwriteCheckBox = new CheckBox();
 			this.passwordTextBox = new TextBox();
-			this.checkBox = new CheckBox();
+			this.passwordCheckBox = new CheckBox();
 			this.linkLabel = new LinkLabel();
 			this.fileGroupBox.SuspendLayout();
 			this.folderGroupBox.SuspendLayout();
@@ -395,7 +395,7 @@ namespace FreeRarExtractor
 			this.optionsGroupBox.Controls.Add(this.openFolderCheckBox);
 			this.optionsGroupBox.Controls.Add(this.overwriteCheckBox);
 			this.optionsGroupBox.Controls.Add(this.passwordTextBox);
-			this.optionsGroupBox.Controls.Add(this.checkBox);
+			this.optionsGroupBox.Controls.Add(this.passwordCheckBox);
 			this.optionsGroupBox.Location = new System.Drawing.Point(12, 74);
 			this.optionsGroupBox.Name = "optionsGroupBox";
 			this.optionsGroupBox.Size = new System.Drawing.Size(370, 100);
@@ -425,14 +425,14 @@ namespace FreeRarExtractor
 			this.passwordTextBox.PasswordChar = '*';
 			this.passwordTextBox.Size = new System.Drawing.Size(182, 21);
 			this.passwordTextBox.TabIndex = 6;
-			this.checkBox.AutoSize = true;
-			this.checkBox.Location = new System.Drawing.Point(16, 20);
-			this.checkBox.Name = "checkBox";
-			this.checkBox.Size = new System.Drawing.Size(72, 16);
-			this.checkBox.TabIndex = 5;
-			this.checkBox.Text = "Password";
-			this.checkBox.UseVisualStyleBackColor = true;
-			this.checkBox.CheckedChanged += new System.EventHandler(this.checkBox_CheckedChanged);
+			this.passwordCheckBox.AutoSize = true;
+			this.passwordCheckBox.Location = new System.Drawing.Point(16, 20);
+			this.passwordCheckBox.Name = "passwordCheckBox";
+			this.passwordCheckBox.Size = new System.Drawing.Size(72, 16);
+			this.passwordCheckBox.TabIndex = 5;
+			this.passwordCheckBox.Text = "Password";
+			this.passwordCheckBox.UseVisualStyleBackColor = true;
+			this.passwordCheckBox.CheckedChanged += new System.EventHandler(this.passwordCheckBox_CheckedChanged);
 			this.linkLabel.AutoSize = true;
 			this.linkLabel.Location = new System.Drawing.Point(12, 317);
 			this.linkLabel.Name = "linkLabel";

@@ -51,7 +51,7 @@ namespace FreeRarExtractor.Tests
 			typeof(ExtractForm).Assembly.EntryPoint.Invoke(null, null);
 			Assert.Equal("Free RAR Extractor", shown.Text);
 			Assert.Equal(16, shown.Icon.Width);
-			Assert.Equal("optionsGroupBox openFolderCheckBox overwriteCheckBox passwordTextBox checkBox progressGroupBox progressBar linkLabel closeButton extractButton folderGroupBox browseButton folderTextBox fileGroupBox openButton fileTextBox", names);
+			Assert.Equal("optionsGroupBox openFolderCheckBox overwriteCheckBox passwordTextBox passwordCheckBox progressGroupBox progressBar linkLabel closeButton extractButton folderGroupBox browseButton folderTextBox fileGroupBox openButton fileTextBox", names);
 		}
 
 		[Theory]
@@ -85,12 +85,12 @@ namespace FreeRarExtractor.Tests
 		[Fact]
 		public void PasswordTickMakesThePasswordBoxUsableAndUntickClearsIt()
 		{
-			CheckBox checkBox = this.Get<CheckBox>("checkBox");
+			CheckBox passwordCheckBox = this.Get<CheckBox>("passwordCheckBox");
 			TextBox passwordTextBox = this.Get<TextBox>("passwordTextBox");
-			checkBox.Checked = true;
+			passwordCheckBox.Checked = true;
 			Assert.True(passwordTextBox.Enabled);
 			passwordTextBox.Text = "secret";
-			checkBox.Checked = false;
+			passwordCheckBox.Checked = false;
 			Assert.False(passwordTextBox.Enabled);
 			Assert.Equal("", passwordTextBox.Text);
 		}
@@ -132,7 +132,7 @@ namespace FreeRarExtractor.Tests
 		public void ExtractTakesTheRightPasswordOnly()
 		{
 			string archive = this.Zip("right", "a.txt");
-			this.Get<CheckBox>("checkBox").Checked = true;
+			this.Get<CheckBox>("passwordCheckBox").Checked = true;
 			this.Get<TextBox>("passwordTextBox").Text = "wrong";
 			string output = this.Extract(archive, "OK");
 			Assert.StartsWith("Failed to extract the file.", this.messages.Last());
